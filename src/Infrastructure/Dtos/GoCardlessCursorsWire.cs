@@ -1,0 +1,7 @@
+namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
+
+using System.Text.Json.Serialization;
+
+/// <summary>The pagination cursors of a list response.</summary>
+internal sealed record GoCardlessCursorsWire(
+    [property: JsonPropertyName("after")] string? After);

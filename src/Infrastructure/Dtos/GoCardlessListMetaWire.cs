@@ -1,0 +1,10 @@
+using System.Text.Json.Serialization;
+
+namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
+
+/// <summary>
+/// Cursors is nullable, so a list response with no cursors object still binds.
+/// </summary>
+internal sealed record GoCardlessListMetaWire(
+    [property: JsonPropertyName("cursors")] GoCardlessCursorsWire? Cursors
+);

@@ -1,0 +1,11 @@
+using System.Text.Json.Serialization;
+
+namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
+
+/// <summary>
+/// Both links are read as plain id strings, with no parsing or checks.
+/// </summary>
+internal sealed record GoCardlessMandateLinksWire(
+    [property: JsonPropertyName("customer")] string Customer,
+    [property: JsonPropertyName("customer_bank_account")] string CustomerBankAccount
+);

@@ -1,0 +1,19 @@
+using System.Text.Json.Serialization;
+
+namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
+
+/// <summary>
+/// Each member is left out of the JSON when null, so only the sections set are sent.
+/// FallbackEnabled is nullable, so false is still written and only null omits it.
+/// </summary>
+internal sealed record GoCardlessNewBillingRequestWire(
+    [property: JsonPropertyName("payment_request")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    GoCardlessPaymentRequestWire? PaymentRequest,
+    [property: JsonPropertyName("fallback_enabled")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    bool? FallbackEnabled,
+    [property: JsonPropertyName("metadata")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    GoCardlessOrderMetadataWire? Metadata,
+    [property: JsonPropertyName("mandate_request")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    GoCardlessMandateRequestWire? MandateRequest = null,
+    [property: JsonPropertyName("links")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    GoCardlessBillingRequestCustomerLinksWire? Links = null);

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+
+namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
+
+/// <summary>
+/// Email is dropped when null, but metadata is always written, even when empty.
+/// </summary>
+internal sealed record GoCardlessNewCustomerWire(
+    [property: JsonPropertyName("email")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    string? Email,
+    [property: JsonPropertyName("metadata")]
+    Dictionary<string, string> Metadata);

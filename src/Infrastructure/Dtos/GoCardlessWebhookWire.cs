@@ -1,0 +1,9 @@
+namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
+
+using System.Text.Json.Serialization;
+
+/// <summary>
+/// A missing events array deserializes to null, not an empty list.
+/// </summary>
+internal sealed record GoCardlessWebhookWire(
+    [property: JsonPropertyName("events")] IReadOnlyList<GoCardlessEventWire> Events);
