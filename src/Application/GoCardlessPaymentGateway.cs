@@ -288,7 +288,7 @@ public sealed class GoCardlessPaymentGateway : PaymentGatewayBase, IPaymentPlugi
                 var payment_mapped = GoCardlessPaymentStatusMapper.Map(payment, billingRequest.PaymentId, Logger);
                 // Only a paid payment whose billing request names a mandate gets a saved method
                 // attached. Any other result passes through unchanged.
-                if (payment_mapped.State != GatewayPaymentState.Paid || string.IsNullOrEmpty(billingRequest.MandateId))
+                if (payment_mapped.State != GatewayPaymentState.Succeeded || string.IsNullOrEmpty(billingRequest.MandateId))
                     return payment_mapped;
                 // A failed mandate read leaves SavedMethod null and keeps the paid state.
                 var withMandate = payment_mapped with

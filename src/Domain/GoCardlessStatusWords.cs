@@ -67,6 +67,8 @@ internal static class GoCardlessStatusWords
             ["expired"] = GoCardlessMandateStatus.Expired,
             ["consumed"] = GoCardlessMandateStatus.Consumed,
             ["blocked"] = GoCardlessMandateStatus.Blocked,
+            ["transferred"] = GoCardlessMandateStatus.Transferred,
+            ["reinstatement_in_progress"] = GoCardlessMandateStatus.ReinstatementInProgress,
         };
 
     /// <summary>

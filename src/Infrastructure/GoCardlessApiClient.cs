@@ -535,12 +535,12 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
             case PluginHttpFault.Timeout:
                 _logger.LogWarning(TimeoutTemplate, operation);
                 return new GoCardlessApiException(operation, GoCardlessFailureKind.Timeout,
-                    status: null, reason: null, conflictingResourceId: null);
+                    httpStatus: null, reason: null, conflictingResourceId: null);
             default:
                 // The reason logged is the SDK fault value, not the exception message.
                 _logger.LogWarning(TransportTemplate, operation, fault.Fault);
                 return new GoCardlessApiException(operation, GoCardlessFailureKind.Transport,
-                    status: null, reason: null, conflictingResourceId: null);
+                    httpStatus: null, reason: null, conflictingResourceId: null);
         }
     }
 

@@ -16,5 +16,7 @@ internal enum GoCardlessMandateStatus
     Cancelled = 8,
     Expired = 9,
     Consumed = 10,
-    Blocked = 11
+    Blocked = 11,
+    Transferred = 12,
+    ReinstatementInProgress = 13
 }

@@ -65,7 +65,7 @@ internal sealed record GoCardlessCreateBillingRequestWire(
         string customerId, GoCardlessCurrency currency) =>
         new(new GoCardlessNewBillingRequestWire(
             PaymentRequest: null,
-            BankDebitFallback: null,
+            FallbackEnabled: null,
             Metadata: null,
             new GoCardlessMandateRequestWire(currency.Alpha),
             new GoCardlessBillingRequestCustomerLinksWire(customerId)));
