@@ -38,7 +38,7 @@ public sealed class GoCardlessEnvironment
         PayHost = payHost;
         _accessToken = accessToken;
         _webhookSecret = webhookSecret;
-        Make("creditors", "CR", new JsonObject { ["name"] = "Creditor" });
+        Make("creditors", "CR", new JsonObject());
     }
 
     public string ApiHost { get; }
