@@ -85,6 +85,7 @@ public sealed class DomainRuleTests
         Assert.Equal(GoCardlessPaymentStatus.Unknown, GoCardlessStatusWords.Parse("Paid_Out", GoCardlessPaymentStatus.Unknown));
         Assert.Equal(GoCardlessRefundStatus.Unknown, GoCardlessStatusWords.Parse(null, GoCardlessRefundStatus.Unknown));
         Assert.True(new GoCardlessMandate("MD1", "transferred", "CU1", null).IsUsable);
+        Assert.True(new GoCardlessMandate("MD1", "reinstatement_in_progress", "CU1", null).IsUsable);
         Assert.False(new GoCardlessMandate("MD1", "suspended_by_payer", "CU1", null).IsUsable);
     }
 
