@@ -285,17 +285,16 @@ public sealed class GoCardlessPaymentGateway : PaymentGatewayBase, IPaymentPlugi
                 }
 
                 var payment = await client.GetPaymentAsync(billingRequest.PaymentId, ct);
-                var payment_mapped = GoCardlessPaymentStatusMapper.Map(payment, billingRequest.PaymentId, Logger);
+                var mapped = GoCardlessPaymentStatusMapper.Map(payment, billingRequest.PaymentId, Logger);
                 // Only a paid payment whose billing request names a mandate gets a saved method
                 // attached. Any other result passes through unchanged.
-                if (payment_mapped.State != GatewayPaymentState.Succeeded || string.IsNullOrEmpty(billingRequest.MandateId))
-                    return payment_mapped;
+                if (mapped.State != GatewayPaymentState.Succeeded || string.IsNullOrEmpty(billingRequest.MandateId))
+                    return mapped;
                 // A failed mandate read leaves SavedMethod null and keeps the paid state.
-                var withMandate = payment_mapped with
+                return mapped with
                 {
                     SavedMethod = await ReadSavedMethodAsync(client, billingRequest.MandateId, ct),
                 };
-                return withMandate;
 
             default:
                 throw new ArgumentOutOfRangeException(nameof(billingRequest), "Unknown billing request status.");
@@ -350,18 +349,18 @@ public sealed class GoCardlessPaymentGateway : PaymentGatewayBase, IPaymentPlugi
             throw new InvalidOperationException(
                 "GoCardless: the payment is in a currency this plugin does not settle in, so it cannot be refunded.");
         // A total that cannot be read stops the refund instead of being taken as zero.
-        var paidBefore = GoCardlessAmounts.ReadTotal(payment.AmountRefunded)
+        var refundedBefore = GoCardlessAmounts.ReadTotal(payment.AmountRefunded)
             ?? throw new InvalidOperationException(
                 "GoCardless: the refunded total of the payment cannot be read, so nothing is refunded.");
         // GoCardless's amount_refunded already covering the host's earlier refunds plus this one
         // means this call repeats a refund that went through. Example: the host has refunded 500
         // and asks for 300. A refunded total of 800 or more is a retry, while a total of 500 leads
         // to a new refund of 300 with 800 as the total after.
-        if (paidBefore >= instruction.AlreadyRefundedMinor + instruction.AmountMinor)
+        if (refundedBefore >= instruction.AlreadyRefundedMinor + instruction.AmountMinor)
             return await FindEarlierRefundAsync(client, paymentId, instruction.RefundId, ct);
         // Built on GoCardless's own refunded total, not the host's, so refunds the host has no
         // record of are counted too.
-        var totalAfter = paidBefore + instruction.AmountMinor;
+        var totalAfter = refundedBefore + instruction.AmountMinor;
         // Each part is at most int.MaxValue after the checks above, but their sum can still exceed
         // it, and then nothing is sent.
         if (totalAfter > int.MaxValue)

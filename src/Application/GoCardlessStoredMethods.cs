@@ -165,7 +165,7 @@ internal sealed class GoCardlessStoredMethods
 
         var found = await _api.ListMandatesAsync(customerRef, ct).ConfigureAwait(false);
 
-        var usable = new List<(string, GoCardlessMandate)>();
+        var usable = new List<(string Id, GoCardlessMandate Mandate)>();
         foreach (var mandate in found)
         {
             var id = mandate.Id;
@@ -192,11 +192,11 @@ internal sealed class GoCardlessStoredMethods
         // When the customer's default is not among the usable mandates, whether cancelled or never
         // set, the first usable one in listing order is marked instead. For example, usable A and
         // B with default C marks A. A non-empty list therefore always has a default.
-        var chosen = usable.Any(m => m.Item1 == customer.DefaultMandateId)
+        var chosen = usable.Any(m => m.Id == customer.DefaultMandateId)
             ? customer.DefaultMandateId
-            : usable[0].Item1;
+            : usable[0].Id;
 
-        return usable.Select(m => ToMethod(m.Item1, m.Item2, accounts, isDefault: m.Item1 == chosen)).ToList();
+        return usable.Select(m => ToMethod(m.Id, m.Mandate, accounts, isDefault: m.Id == chosen)).ToList();
     }
 
     /// <summary>
