@@ -550,7 +550,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
     /// </summary>
     private static GoCardlessFailureKind KindOf(HttpStatusCode status) => status switch
     {
-        >= (HttpStatusCode)500 => GoCardlessFailureKind.ServerError,
+        >= HttpStatusCode.InternalServerError => GoCardlessFailureKind.ServerError,
         HttpStatusCode.TooManyRequests => GoCardlessFailureKind.RateLimited,
         _ => GoCardlessFailureKind.VendorError,
     };
