@@ -8,6 +8,7 @@ using Renrelia.Hostpanel.Plugins.GoCardless.Application.Interfaces;
 using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 using Renrelia.Hostpanel.Plugins.GoCardless.Domain.Enums;
 using Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure;
+using Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Configuration;
 using Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Exceptions;
 using Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Exceptions.Enums;
 using Microsoft.Extensions.Configuration;
@@ -506,16 +507,16 @@ public sealed class GoCardlessPaymentGateway : PaymentGatewayBase, IPaymentPlugi
 
     private static string AccessTokenSetting(GoCardlessMode mode) => mode switch
     {
-        GoCardlessMode.Sandbox => "sandbox_access_token",
-        GoCardlessMode.Live    => "live_access_token",
+        GoCardlessMode.Sandbox => GoCardlessConfigKeys.SandboxAccessToken,
+        GoCardlessMode.Live    => GoCardlessConfigKeys.LiveAccessToken,
         _ => throw new ArgumentOutOfRangeException(nameof(mode), mode, "Unknown GoCardless mode."),
     };
 
     // One signing secret per mode, like the tokens.
     private static string WebhookSecretSetting(GoCardlessMode mode) => mode switch
     {
-        GoCardlessMode.Sandbox => "sandbox_webhook_secret",
-        GoCardlessMode.Live    => "live_webhook_secret",
+        GoCardlessMode.Sandbox => GoCardlessConfigKeys.SandboxWebhookSecret,
+        GoCardlessMode.Live    => GoCardlessConfigKeys.LiveWebhookSecret,
         _ => throw new ArgumentOutOfRangeException(nameof(mode), mode, "Unknown GoCardless mode."),
     };
 
@@ -537,7 +538,7 @@ public sealed class GoCardlessPaymentGateway : PaymentGatewayBase, IPaymentPlugi
     {
         // An empty or missing setting means sandbox. The value is matched case-insensitively, so
         // "Live" selects live mode.
-        var raw = GetConfig("mode")?.Trim();
+        var raw = GetConfig(GoCardlessConfigKeys.Mode)?.Trim();
         if (string.IsNullOrEmpty(raw))
             return GoCardlessMode.Sandbox;
         switch (raw.ToLowerInvariant())
@@ -553,7 +554,7 @@ public sealed class GoCardlessPaymentGateway : PaymentGatewayBase, IPaymentPlugi
 
     private GoCardlessCurrency ConfiguredCurrency()
     {
-        var configured = GetConfig("currency");
+        var configured = GetConfig(GoCardlessConfigKeys.Currency);
         // A blank setting falls back to EUR. The trimmed value must be one GoCardlessCurrencies
         // knows, or every call that reads the currency throws.
         var raw = string.IsNullOrWhiteSpace(configured) ? DefaultCurrency : configured.Trim();
@@ -564,7 +565,7 @@ public sealed class GoCardlessPaymentGateway : PaymentGatewayBase, IPaymentPlugi
 
     private bool ConfiguredBankDebitFallback()
     {
-        var raw = GetConfig("bank_debit_fallback")?.Trim();
+        var raw = GetConfig(GoCardlessConfigKeys.BankDebitFallback)?.Trim();
         // A missing setting means true. bool.TryParse takes "true" or "false" in any letter case
         // and rejects "1" or "yes".
         if (string.IsNullOrEmpty(raw))
