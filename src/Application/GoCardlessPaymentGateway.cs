@@ -78,7 +78,7 @@ public sealed class GoCardlessPaymentGateway : PaymentGatewayBase, IPaymentPlugi
         var billingRequest = await client.CreateBillingRequestAsync(instruction, currency, bankDebitFallback, billingRequestKey, ct);
         // An answer without an id cannot be opened on the hosted page, so it counts as unreadable.
         if (string.IsNullOrEmpty(billingRequest.Id))
-            throw new GoCardlessApiException("create billing request", GoCardlessFailureKind.UnreadableBody);
+            throw new GoCardlessApiException(GoCardlessOperations.CreateBillingRequest, GoCardlessFailureKind.UnreadableBody);
         // Pre-fill what the buyer already supplied so they are not asked again.
         var prefill = GoCardlessPrefill.From(instruction.PayerEmail, instruction.Language,
             instruction.PayerName, instruction.PayerPhone, instruction.BillingCountry);
@@ -112,7 +112,7 @@ public sealed class GoCardlessPaymentGateway : PaymentGatewayBase, IPaymentPlugi
         var client = CreateClient(mode);
         var billingRequest = await client.CreateMandateRequestAsync(context.CustomerRef, currency, ct);
         if (string.IsNullOrEmpty(billingRequest.Id))
-            throw new GoCardlessApiException("create mandate request", GoCardlessFailureKind.UnreadableBody);
+            throw new GoCardlessApiException(GoCardlessOperations.CreateMandateRequest, GoCardlessFailureKind.UnreadableBody);
         var redirectUrl = await OpenHostedPageAsync(client, mode, billingRequest.Id, context.ReturnUrl, GoCardlessPrefill.None, ct);
         return new SaveMethodSession(billingRequest.Id, SaveMethodMode.Redirect, null, redirectUrl);
     }
@@ -586,7 +586,7 @@ public sealed class GoCardlessPaymentGateway : PaymentGatewayBase, IPaymentPlugi
         var raw = await client.CreateFlowAsync(billingRequestId, returnUrl, prefill, ct);
         // A null flow URL is treated like an unreadable answer.
         if (raw is null)
-            throw new GoCardlessApiException("create billing request flow", GoCardlessFailureKind.UnreadableBody);
+            throw new GoCardlessApiException(GoCardlessOperations.CreateFlow, GoCardlessFailureKind.UnreadableBody);
         // What the host will point the buyer at, so it must be GoCardless's own hosted page for the mode
         // (GoCardlessHosts).
         if (!GoCardlessHosts.IsHostedPageUrl(mode, raw))

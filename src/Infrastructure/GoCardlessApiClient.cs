@@ -101,9 +101,9 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         try
         {
             var answer = await SendAsync(HttpMethod.Post, GoCardlessEndpoints.BillingRequests,
-                "create billing request", json, idempotencyKey, ct);
+                GoCardlessOperations.CreateBillingRequest, json, idempotencyKey, ct);
 
-            return Read<GoCardlessBillingRequestWire>(answer, "billing_requests", "create billing request")
+            return Read<GoCardlessBillingRequestWire>(answer, "billing_requests", GoCardlessOperations.CreateBillingRequest)
                 .ToDomain();
         }
         catch (GoCardlessApiException fault) when (fault.IdempotentConflictResourceId is { } prior)
@@ -124,10 +124,10 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         string json = Json(GoCardlessCreateFlowWire.From(billingRequestId, returnUrl, prefill));
 
         var answer = await SendAsync(HttpMethod.Post, GoCardlessEndpoints.BillingRequestFlows,
-            "create billing request flow", json, null, ct);
+            GoCardlessOperations.CreateFlow, json, null, ct);
 
         // Only the authorisation URL is kept; the rest of the flow answer is dropped.
-        return Read<GoCardlessFlowWire>(answer, "billing_request_flows", "create billing request flow")
+        return Read<GoCardlessFlowWire>(answer, "billing_request_flows", GoCardlessOperations.CreateFlow)
             .AuthorisationUrl;
     }
 
@@ -136,18 +136,18 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
     {
         string path = GoCardlessEndpoints.BillingRequest(billingRequestId);
         var answer = await SendAsync(HttpMethod.Get, path,
-            "get billing request", null, null, ct);
+            GoCardlessOperations.GetBillingRequest, null, null, ct);
 
-        return Read<GoCardlessBillingRequestWire>(answer, "billing_requests", "get billing request").ToDomain();
+        return Read<GoCardlessBillingRequestWire>(answer, "billing_requests", GoCardlessOperations.GetBillingRequest).ToDomain();
     }
 
     public async Task<GoCardlessPayment> GetPaymentAsync(
         string paymentId, CancellationToken ct)
     {
         var answer = await SendAsync(HttpMethod.Get, GoCardlessEndpoints.Payment(paymentId),
-            "get payment", null, null, ct);
+            GoCardlessOperations.GetPayment, null, null, ct);
 
-        return Read<GoCardlessPaymentWire>(answer, "payments", "get payment").ToDomain();
+        return Read<GoCardlessPaymentWire>(answer, "payments", GoCardlessOperations.GetPayment).ToDomain();
     }
 
     public async Task<GoCardlessRefund> CreateRefundAsync(
@@ -160,9 +160,9 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         try
         {
             var answer = await SendAsync(HttpMethod.Post, GoCardlessEndpoints.Refunds,
-                "create refund", json, idempotencyKey, ct);
+                GoCardlessOperations.CreateRefund, json, idempotencyKey, ct);
 
-            return Read<GoCardlessRefundWire>(answer, "refunds", "create refund").ToDomain();
+            return Read<GoCardlessRefundWire>(answer, "refunds", GoCardlessOperations.CreateRefund).ToDomain();
         }
         catch (GoCardlessApiException fault) when (fault.IdempotentConflictResourceId is { } prior)
         {
@@ -175,11 +175,11 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
     {
         string path = GoCardlessEndpoints.RefundList(paymentId);
         var answer = await SendAsync(HttpMethod.Get, path,
-            "list refunds", null, null, ct);
+            GoCardlessOperations.ListRefunds, null, null, ct);
 
         // A null member reads the answer from its root, because a list's items are not under one
         // object member.
-        return Read<GoCardlessRefundListWire>(answer, null, "list refunds").ToDomain();
+        return Read<GoCardlessRefundListWire>(answer, null, GoCardlessOperations.ListRefunds).ToDomain();
     }
 
     /// <summary>
@@ -191,9 +191,9 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
     {
         string json = Json(GoCardlessCreateBillingRequestWire.ForMandate(customerId, currency));
         var answer = await SendAsync(HttpMethod.Post, GoCardlessEndpoints.BillingRequests,
-            "create mandate request", json, null, ct);
+            GoCardlessOperations.CreateMandateRequest, json, null, ct);
 
-        return Read<GoCardlessBillingRequestWire>(answer, "billing_requests", "create mandate request")
+        return Read<GoCardlessBillingRequestWire>(answer, "billing_requests", GoCardlessOperations.CreateMandateRequest)
             .ToDomain();
     }
 
@@ -206,14 +206,14 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         try
         {
             var answer = await SendAsync(HttpMethod.Post, GoCardlessEndpoints.Customers,
-                "create customer", json, idempotencyKey, ct);
+                GoCardlessOperations.CreateCustomer, json, idempotencyKey, ct);
 
-            var created = Read<GoCardlessCustomerWire>(answer, "customers", "create customer");
+            var created = Read<GoCardlessCustomerWire>(answer, "customers", GoCardlessOperations.CreateCustomer);
             // A parsed answer that carries no id is treated as unreadable, the same failure kind
             // as a body that does not parse.
             return !string.IsNullOrEmpty(created.Id) ? created.Id
                 : throw new GoCardlessApiException(
-                    "create customer", GoCardlessFailureKind.UnreadableBody,
+                    GoCardlessOperations.CreateCustomer, GoCardlessFailureKind.UnreadableBody,
                     reason: null, conflictingResourceId: null);
         }
         catch (GoCardlessApiException fault) when (fault.IdempotentConflictResourceId is { } prior)
@@ -228,9 +228,9 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         string customerId, CancellationToken ct)
     {
         var answer = await SendAsync(HttpMethod.Get, GoCardlessEndpoints.Customer(customerId),
-            "get customer", null, null, ct);
+            GoCardlessOperations.GetCustomer, null, null, ct);
 
-        return Read<GoCardlessCustomerWire>(answer, "customers", "get customer").ToDomain();
+        return Read<GoCardlessCustomerWire>(answer, "customers", GoCardlessOperations.GetCustomer).ToDomain();
     }
 
     /// <summary>
@@ -242,38 +242,38 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         string json = Json(GoCardlessCreateCustomerWire.ForDefaultMandate(mandateId));
 
         await SendAsync(HttpMethod.Put, GoCardlessEndpoints.Customer(customerId),
-            "update customer", json, null, ct);
+            GoCardlessOperations.UpdateCustomer, json, null, ct);
     }
 
     public async Task<GoCardlessMandate> GetMandateAsync(
         string mandateId, CancellationToken ct)
     {
         var answer = await SendAsync(HttpMethod.Get, GoCardlessEndpoints.Mandate(mandateId),
-            "get mandate", null, null, ct);
+            GoCardlessOperations.GetMandate, null, null, ct);
 
-        return Read<GoCardlessMandateWire>(answer, "mandates", "get mandate").ToDomain();
+        return Read<GoCardlessMandateWire>(answer, "mandates", GoCardlessOperations.GetMandate).ToDomain();
     }
 
     public async Task<IReadOnlyList<GoCardlessMandate>> ListMandatesAsync(
         string customerId, CancellationToken ct)
     {
         var answer = await SendAsync(HttpMethod.Get, GoCardlessEndpoints.MandateList(customerId),
-            "list mandates", null, null, ct);
+            GoCardlessOperations.ListMandates, null, null, ct);
 
-        return Read<GoCardlessMandateListWire>(answer, null, "list mandates").ToDomain();
+        return Read<GoCardlessMandateListWire>(answer, null, GoCardlessOperations.ListMandates).ToDomain();
     }
 
     public async Task<IReadOnlyList<GoCardlessBankAccount>> ListBankAccountsAsync(
         string customerId, CancellationToken ct)
     {
         var answer = await SendAsync(HttpMethod.Get, GoCardlessEndpoints.BankAccountList(customerId),
-            "list bank accounts", null, null, ct);
+            GoCardlessOperations.ListBankAccounts, null, null, ct);
 
-        return Read<GoCardlessBankAccountListWire>(answer, null, "list bank accounts").ToDomain();
+        return Read<GoCardlessBankAccountListWire>(answer, null, GoCardlessOperations.ListBankAccounts).ToDomain();
     }
 
     public Task<bool> CancelMandateAsync(string mandateId, CancellationToken ct)
-        => CancelAsync(GoCardlessEndpoints.MandateCancel(mandateId), "cancel mandate",
+        => CancelAsync(GoCardlessEndpoints.MandateCancel(mandateId), GoCardlessOperations.CancelMandate,
             ct);
 
     /// <summary>
@@ -291,10 +291,10 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         try
         {
             var answer = await SendAsync(HttpMethod.Post, GoCardlessEndpoints.Payments,
-                "create mandate payment", json, idempotencyKey, ct);
+                GoCardlessOperations.CreateMandatePayment, json, idempotencyKey, ct);
 
             return Read<GoCardlessPaymentWire>(answer, "payments",
-                "create mandate payment").ToDomain();
+                GoCardlessOperations.CreateMandatePayment).ToDomain();
         }
         catch (GoCardlessApiException fault) when (fault.IdempotentConflictResourceId is { } prior)
         {
@@ -314,9 +314,9 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         string customerId, string? after, CancellationToken ct)
     {
         string path = GoCardlessEndpoints.PaymentList(customerId, after);
-        var answer = await SendAsync(HttpMethod.Get, path, "list payments", null, null, ct);
+        var answer = await SendAsync(HttpMethod.Get, path, GoCardlessOperations.ListPayments, null, null, ct);
 
-        return Read<GoCardlessPaymentListWire>(answer, null, "list payments").ToDomain();
+        return Read<GoCardlessPaymentListWire>(answer, null, GoCardlessOperations.ListPayments).ToDomain();
     }
 
     public async Task<GoCardlessBillingRequestPage> ListBillingRequestsAsync(
@@ -324,18 +324,18 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
     {
         string path = GoCardlessEndpoints.BillingRequestList(customerId, after);
         var answer = await SendAsync(HttpMethod.Get, path,
-            "list billing requests", null, null, ct);
+            GoCardlessOperations.ListBillingRequests, null, null, ct);
 
-        return Read<GoCardlessBillingRequestListWire>(answer, null, "list billing requests").ToDomain();
+        return Read<GoCardlessBillingRequestListWire>(answer, null, GoCardlessOperations.ListBillingRequests).ToDomain();
     }
 
     public Task<bool> CancelBillingRequestAsync(
         string billingRequestId, CancellationToken ct)
         => CancelAsync(GoCardlessEndpoints.BillingRequestCancel(billingRequestId),
-            "cancel billing request", ct);
+            GoCardlessOperations.CancelBillingRequest, ct);
 
     public Task<bool> CancelPaymentAsync(string paymentId, CancellationToken ct)
-        => CancelAsync(GoCardlessEndpoints.PaymentCancel(paymentId), "cancel payment", ct);
+        => CancelAsync(GoCardlessEndpoints.PaymentCancel(paymentId), GoCardlessOperations.CancelPayment, ct);
 
     /// <summary>
     /// Only a GoCardlessApiException becomes a state; any other exception leaves this method.
@@ -345,7 +345,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         try
         {
             await SendAsync(HttpMethod.Get, GoCardlessEndpoints.CreditorProbe,
-                "list creditors", null, null, ct);
+                GoCardlessOperations.ListCreditors, null, null, ct);
 
             // Any success answer counts as connected; its body is not inspected.
             return GoCardlessConnectionState.Connected;
@@ -434,9 +434,9 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         string refundId, CancellationToken cancellationToken)
     {
         var answer = await SendAsync(HttpMethod.Get, GoCardlessEndpoints.Refund(refundId),
-            "get refund", null, null, cancellationToken);
+            GoCardlessOperations.GetRefund, null, null, cancellationToken);
 
-        return Read<GoCardlessRefundWire>(answer, "refunds", "get refund").ToDomain();
+        return Read<GoCardlessRefundWire>(answer, "refunds", GoCardlessOperations.GetRefund).ToDomain();
     }
 
     /// <summary>Sends one request and returns the response body.</summary>
