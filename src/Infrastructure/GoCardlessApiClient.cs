@@ -103,7 +103,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
             var answer = await SendAsync(HttpMethod.Post, GoCardlessEndpoints.BillingRequests,
                 GoCardlessOperations.CreateBillingRequest, json, idempotencyKey, ct);
 
-            return Read<GoCardlessBillingRequestWire>(answer, "billing_requests", GoCardlessOperations.CreateBillingRequest)
+            return Read<GoCardlessBillingRequestWire>(answer, GoCardlessMembers.BillingRequests, GoCardlessOperations.CreateBillingRequest)
                 .ToDomain();
         }
         catch (GoCardlessApiException fault) when (fault.IdempotentConflictResourceId is { } prior)
@@ -127,7 +127,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
             GoCardlessOperations.CreateFlow, json, null, ct);
 
         // Only the authorisation URL is kept; the rest of the flow answer is dropped.
-        return Read<GoCardlessFlowWire>(answer, "billing_request_flows", GoCardlessOperations.CreateFlow)
+        return Read<GoCardlessFlowWire>(answer, GoCardlessMembers.BillingRequestFlows, GoCardlessOperations.CreateFlow)
             .AuthorisationUrl;
     }
 
@@ -138,7 +138,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         var answer = await SendAsync(HttpMethod.Get, path,
             GoCardlessOperations.GetBillingRequest, null, null, ct);
 
-        return Read<GoCardlessBillingRequestWire>(answer, "billing_requests", GoCardlessOperations.GetBillingRequest).ToDomain();
+        return Read<GoCardlessBillingRequestWire>(answer, GoCardlessMembers.BillingRequests, GoCardlessOperations.GetBillingRequest).ToDomain();
     }
 
     public async Task<GoCardlessPayment> GetPaymentAsync(
@@ -147,7 +147,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         var answer = await SendAsync(HttpMethod.Get, GoCardlessEndpoints.Payment(paymentId),
             GoCardlessOperations.GetPayment, null, null, ct);
 
-        return Read<GoCardlessPaymentWire>(answer, "payments", GoCardlessOperations.GetPayment).ToDomain();
+        return Read<GoCardlessPaymentWire>(answer, GoCardlessMembers.Payments, GoCardlessOperations.GetPayment).ToDomain();
     }
 
     public async Task<GoCardlessRefund> CreateRefundAsync(
@@ -162,7 +162,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
             var answer = await SendAsync(HttpMethod.Post, GoCardlessEndpoints.Refunds,
                 GoCardlessOperations.CreateRefund, json, idempotencyKey, ct);
 
-            return Read<GoCardlessRefundWire>(answer, "refunds", GoCardlessOperations.CreateRefund).ToDomain();
+            return Read<GoCardlessRefundWire>(answer, GoCardlessMembers.Refunds, GoCardlessOperations.CreateRefund).ToDomain();
         }
         catch (GoCardlessApiException fault) when (fault.IdempotentConflictResourceId is { } prior)
         {
@@ -193,7 +193,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         var answer = await SendAsync(HttpMethod.Post, GoCardlessEndpoints.BillingRequests,
             GoCardlessOperations.CreateMandateRequest, json, null, ct);
 
-        return Read<GoCardlessBillingRequestWire>(answer, "billing_requests", GoCardlessOperations.CreateMandateRequest)
+        return Read<GoCardlessBillingRequestWire>(answer, GoCardlessMembers.BillingRequests, GoCardlessOperations.CreateMandateRequest)
             .ToDomain();
     }
 
@@ -208,7 +208,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
             var answer = await SendAsync(HttpMethod.Post, GoCardlessEndpoints.Customers,
                 GoCardlessOperations.CreateCustomer, json, idempotencyKey, ct);
 
-            var created = Read<GoCardlessCustomerWire>(answer, "customers", GoCardlessOperations.CreateCustomer);
+            var created = Read<GoCardlessCustomerWire>(answer, GoCardlessMembers.Customers, GoCardlessOperations.CreateCustomer);
             // A parsed answer that carries no id is treated as unreadable, the same failure kind
             // as a body that does not parse.
             return !string.IsNullOrEmpty(created.Id) ? created.Id
@@ -230,7 +230,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         var answer = await SendAsync(HttpMethod.Get, GoCardlessEndpoints.Customer(customerId),
             GoCardlessOperations.GetCustomer, null, null, ct);
 
-        return Read<GoCardlessCustomerWire>(answer, "customers", GoCardlessOperations.GetCustomer).ToDomain();
+        return Read<GoCardlessCustomerWire>(answer, GoCardlessMembers.Customers, GoCardlessOperations.GetCustomer).ToDomain();
     }
 
     /// <summary>
@@ -251,7 +251,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         var answer = await SendAsync(HttpMethod.Get, GoCardlessEndpoints.Mandate(mandateId),
             GoCardlessOperations.GetMandate, null, null, ct);
 
-        return Read<GoCardlessMandateWire>(answer, "mandates", GoCardlessOperations.GetMandate).ToDomain();
+        return Read<GoCardlessMandateWire>(answer, GoCardlessMembers.Mandates, GoCardlessOperations.GetMandate).ToDomain();
     }
 
     public async Task<IReadOnlyList<GoCardlessMandate>> ListMandatesAsync(
@@ -293,7 +293,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
             var answer = await SendAsync(HttpMethod.Post, GoCardlessEndpoints.Payments,
                 GoCardlessOperations.CreateMandatePayment, json, idempotencyKey, ct);
 
-            return Read<GoCardlessPaymentWire>(answer, "payments",
+            return Read<GoCardlessPaymentWire>(answer, GoCardlessMembers.Payments,
                 GoCardlessOperations.CreateMandatePayment).ToDomain();
         }
         catch (GoCardlessApiException fault) when (fault.IdempotentConflictResourceId is { } prior)
@@ -436,7 +436,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         var answer = await SendAsync(HttpMethod.Get, GoCardlessEndpoints.Refund(refundId),
             GoCardlessOperations.GetRefund, null, null, cancellationToken);
 
-        return Read<GoCardlessRefundWire>(answer, "refunds", GoCardlessOperations.GetRefund).ToDomain();
+        return Read<GoCardlessRefundWire>(answer, GoCardlessMembers.Refunds, GoCardlessOperations.GetRefund).ToDomain();
     }
 
     /// <summary>Sends one request and returns the response body.</summary>
@@ -570,7 +570,7 @@ internal sealed class GoCardlessApiClient : IGoCardlessApi
         string? type = GoCardlessErrorCodes.Accept(body?.Type);
         string? reason = GoCardlessErrorCodes.Accept(first?.Reason);
         // The id is handed to the exception and is never logged.
-        string? prior = first?.Links?.GetValueOrDefault("conflicting_resource_id");
+        string? prior = first?.Links?.GetValueOrDefault(GoCardlessMembers.ConflictingResourceId);
 
         // Only the status and the two vendor-declared values are logged — never the body, the
         // message or any document URL, and never the request that was sent.

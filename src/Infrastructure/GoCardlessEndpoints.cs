@@ -69,10 +69,10 @@ internal static class GoCardlessEndpoints
         Refunds + PathSeparator + Uri.EscapeDataString(refundId);
 
     /// <summary>
-    /// The interpolated literals produce plain "payment" and "limit" parameter names.
+    /// The query names are the GoCardlessMembers ones, plain "payment" and "limit".
     /// </summary>
     public static string RefundList(string paymentId) =>
-        $"{Refunds}?{"payment"}={Uri.EscapeDataString(paymentId)}&{"limit"}={RefundListLimit}";
+        $"{Refunds}?{GoCardlessMembers.Payment}={Uri.EscapeDataString(paymentId)}&{GoCardlessMembers.Limit}={RefundListLimit}";
 
     public static string Customer(string customerId) =>
         Customers + PathSeparator + Uri.EscapeDataString(customerId);
@@ -90,22 +90,22 @@ internal static class GoCardlessEndpoints
         BillingRequest(billingRequestId) + CancelAction;
 
     public static string MandateList(string customerId) =>
-        $"{Mandates}?{CustomerFilter(customerId)}&{"limit"}={ListLimit}";
+        $"{Mandates}?{CustomerFilter(customerId)}&{GoCardlessMembers.Limit}={ListLimit}";
 
     public static string BankAccountList(string customerId) =>
-        $"{BankAccounts}?{CustomerFilter(customerId)}&{"limit"}={ListLimit}";
+        $"{BankAccounts}?{CustomerFilter(customerId)}&{GoCardlessMembers.Limit}={ListLimit}";
 
     /// <summary>
     /// The cursor is added only when it is not null. An empty string still adds "&amp;after=" with
     /// no value.
     /// </summary>
     public static string PaymentList(string customerId, string? after) =>
-        $"{Payments}?{CustomerFilter(customerId)}&{"limit"}={ListLimit}"
-        + (after is null ? string.Empty : $"&{"after"}={Uri.EscapeDataString(after)}");
+        $"{Payments}?{CustomerFilter(customerId)}&{GoCardlessMembers.Limit}={ListLimit}"
+        + (after is null ? string.Empty : $"&{GoCardlessMembers.After}={Uri.EscapeDataString(after)}");
 
     public static string BillingRequestList(string customerId, string? after) =>
-        $"{BillingRequests}?{CustomerFilter(customerId)}&{"limit"}={ListLimit}"
-        + (after is null ? string.Empty : $"&{"after"}={Uri.EscapeDataString(after)}");
+        $"{BillingRequests}?{CustomerFilter(customerId)}&{GoCardlessMembers.Limit}={ListLimit}"
+        + (after is null ? string.Empty : $"&{GoCardlessMembers.After}={Uri.EscapeDataString(after)}");
 
     // Every customer-scoped list read filters the same way; the value is escaped into the query
     // string, not concatenated raw, so a client id carrying a separator cannot reach the next

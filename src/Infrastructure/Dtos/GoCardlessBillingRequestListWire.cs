@@ -7,8 +7,8 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Wire shape of one page of the billing-request list response.
 /// </summary>
 internal sealed record GoCardlessBillingRequestListWire(
-    [property: JsonPropertyName("billing_requests")] List<GoCardlessBillingRequestWire> BillingRequests,
-    [property: JsonPropertyName("meta")]             GoCardlessListMetaWire? Meta = null)
+    [property: JsonPropertyName(GoCardlessMembers.BillingRequests)] List<GoCardlessBillingRequestWire> BillingRequests,
+    [property: JsonPropertyName(GoCardlessMembers.Meta)]             GoCardlessListMetaWire? Meta = null)
 {
     public GoCardlessBillingRequestPage ToDomain()
     {
@@ -22,8 +22,8 @@ internal sealed record GoCardlessBillingRequestListWire(
 }
 
 internal sealed record GoCardlessBillingRequestLinksWire(
-    [property: JsonPropertyName("payment_request_payment")] string  PaymentRequestPayment,
-    [property: JsonPropertyName("mandate_request_mandate")] string? MandateRequestMandate = null);
+    [property: JsonPropertyName(GoCardlessMembers.PaymentRequestPayment)] string  PaymentRequestPayment,
+    [property: JsonPropertyName(GoCardlessMembers.MandateRequestMandate)] string? MandateRequestMandate = null);
 
 internal sealed record GoCardlessBillingRequestCustomerLinksWire(
-    [property: JsonPropertyName("customer")] string Customer);
+    [property: JsonPropertyName(GoCardlessMembers.Customer)] string Customer);

@@ -5,9 +5,9 @@ using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 
 /// <summary>The GoCardless Billing Request object as the API returns it.</summary>
 internal sealed record GoCardlessBillingRequestWire(
-    [property: JsonPropertyName("id")] string Id,
-    [property: JsonPropertyName("status")] string Status,
-    [property: JsonPropertyName("links")] GoCardlessBillingRequestLinksWire? Links = null)
+    [property: JsonPropertyName(GoCardlessMembers.Id)] string Id,
+    [property: JsonPropertyName(GoCardlessMembers.Status)] string Status,
+    [property: JsonPropertyName(GoCardlessMembers.Links)] GoCardlessBillingRequestLinksWire? Links = null)
 {
     /// <summary>
     /// A reply with no links object maps to a billing request with neither a payment id nor a

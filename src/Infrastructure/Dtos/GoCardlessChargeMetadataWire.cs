@@ -4,4 +4,4 @@ using System.Text.Json.Serialization;
 
 /// <summary>Our per-charge identifier, sent as payment metadata.</summary>
 internal sealed record GoCardlessChargeMetadataWire(
-    [property: JsonPropertyName("chargeKey")] string ChargeKey);
+    [property: JsonPropertyName(GoCardlessMembers.ChargeKey)] string ChargeKey);

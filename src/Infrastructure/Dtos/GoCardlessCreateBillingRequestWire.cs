@@ -6,7 +6,7 @@ using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 
 /// <summary>Top-level wrapper for POST /billing_requests.</summary>
 internal sealed record GoCardlessCreateBillingRequestWire(
-    [property: JsonPropertyName("billing_requests")] GoCardlessNewBillingRequestWire BillingRequests)
+    [property: JsonPropertyName(GoCardlessMembers.BillingRequests)] GoCardlessNewBillingRequestWire BillingRequests)
 {
     /// <summary>
     /// Builds the request for one payment instruction. When the payment method is to be saved, a

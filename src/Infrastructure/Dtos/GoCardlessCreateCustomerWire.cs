@@ -4,7 +4,7 @@ using System.Text.Json.Serialization;
 
 /// <summary>Top-level wrapper for POST /customers.</summary>
 internal sealed record GoCardlessCreateCustomerWire(
-    [property: JsonPropertyName("customers")] GoCardlessNewCustomerWire Customers)
+    [property: JsonPropertyName(GoCardlessMembers.Customers)] GoCardlessNewCustomerWire Customers)
 {
     /// <summary>
     /// Builds the request for a hosting customer we have not seen before. The clientReference is
@@ -17,11 +17,11 @@ internal sealed record GoCardlessCreateCustomerWire(
         var normalised = string.IsNullOrWhiteSpace(email) ? null : email.Trim();
         // Only clientReference is set here. ForDefaultMandate writes the separate defaultMandate
         // key.
-        var metadata = new Dictionary<string, string> { ["clientReference"] = clientReference };
+        var metadata = new Dictionary<string, string> { [GoCardlessMembers.ClientReference] = clientReference };
         return new GoCardlessCreateCustomerWire(new GoCardlessNewCustomerWire(normalised, metadata));
     }
 
     /// <summary>Builds the request that records a customer's default mandate in its metadata.</summary>
     public static GoCardlessCreateCustomerWire ForDefaultMandate(string mandateId) =>
-        new(new GoCardlessNewCustomerWire(null, new Dictionary<string, string> { ["defaultMandate"] = mandateId }));
+        new(new GoCardlessNewCustomerWire(null, new Dictionary<string, string> { [GoCardlessMembers.DefaultMandate] = mandateId }));
 }

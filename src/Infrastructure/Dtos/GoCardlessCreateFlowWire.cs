@@ -5,7 +5,7 @@ using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 
 /// <summary>Top-level wrapper for POST /billing_request_flows.</summary>
 internal sealed record GoCardlessCreateFlowWire(
-    [property: JsonPropertyName("billing_request_flows")] GoCardlessNewFlowWire BillingRequestFlows)
+    [property: JsonPropertyName(GoCardlessMembers.BillingRequestFlows)] GoCardlessNewFlowWire BillingRequestFlows)
 {
     /// <summary>
     /// The flow that turns a billing request into a hosted page. Both redirect and exit go to the

@@ -5,7 +5,7 @@ using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 
 /// <summary>Top-level wrapper for POST /payments.</summary>
 internal sealed record GoCardlessCreatePaymentWire(
-    [property: JsonPropertyName("payments")] GoCardlessNewPaymentWire Payments)
+    [property: JsonPropertyName(GoCardlessMembers.Payments)] GoCardlessNewPaymentWire Payments)
 {
     /// <summary>
     /// Builds the request that charges a mandate already on file, with no billing request.

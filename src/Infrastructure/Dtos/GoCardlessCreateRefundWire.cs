@@ -5,7 +5,7 @@ using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 
 /// <summary>Top-level wrapper for POST /refunds.</summary>
 internal sealed record GoCardlessCreateRefundWire(
-    [property: JsonPropertyName("refunds")] GoCardlessNewRefundWire Refunds)
+    [property: JsonPropertyName(GoCardlessMembers.Refunds)] GoCardlessNewRefundWire Refunds)
 {
     /// <summary>
     /// Builds the request that refunds a GoCardless payment, with the total amount confirmation

@@ -4,4 +4,4 @@ using System.Text.Json.Serialization;
 
 /// <summary>The pagination cursors of a list response.</summary>
 internal sealed record GoCardlessCursorsWire(
-    [property: JsonPropertyName("after")] string? After);
+    [property: JsonPropertyName(GoCardlessMembers.After)] string? After);

@@ -5,15 +5,15 @@ using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 
 /// <summary>The GoCardless Customer object as the API returns it.</summary>
 internal sealed record GoCardlessCustomerWire(
-    [property: JsonPropertyName("id")] string Id,
-    [property: JsonPropertyName("metadata")] Dictionary<string, string>? Metadata = null)
+    [property: JsonPropertyName(GoCardlessMembers.Id)] string Id,
+    [property: JsonPropertyName(GoCardlessMembers.Metadata)] Dictionary<string, string>? Metadata = null)
 {
     public GoCardlessCustomer ToDomain()
     {
         string? defaultMandate = null;
         // A missing metadata dictionary and a missing defaultMandate key both leave defaultMandate
         // null.
-        this.Metadata?.TryGetValue("defaultMandate", out defaultMandate);
+        this.Metadata?.TryGetValue(GoCardlessMembers.DefaultMandate, out defaultMandate);
         return new GoCardlessCustomer(this.Id, defaultMandate);
     }
 }

@@ -6,6 +6,6 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Body of the provider's error: a type word plus one entry per error.
 /// </summary>
 internal sealed record GoCardlessErrorBodyWire(
-    [property: JsonPropertyName("type")] string Type,
-    [property: JsonPropertyName("errors")] List<GoCardlessErrorItemWire> Errors
+    [property: JsonPropertyName(GoCardlessMembers.Type)] string Type,
+    [property: JsonPropertyName(GoCardlessMembers.Errors)] List<GoCardlessErrorItemWire> Errors
 );

@@ -6,6 +6,6 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Links is a free name-to-string map, so any link key is kept.
 /// </summary>
 internal sealed record GoCardlessErrorItemWire(
-    [property: JsonPropertyName("reason")] string Reason,
-    [property: JsonPropertyName("links")] Dictionary<string, string> Links
+    [property: JsonPropertyName(GoCardlessMembers.Reason)] string Reason,
+    [property: JsonPropertyName(GoCardlessMembers.Links)] Dictionary<string, string> Links
 );

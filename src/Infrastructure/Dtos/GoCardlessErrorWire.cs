@@ -6,5 +6,5 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Outer envelope: the provider nests the error details under an "error" key.
 /// </summary>
 internal sealed record GoCardlessErrorWire(
-    [property: JsonPropertyName("error")] GoCardlessErrorBodyWire Error
+    [property: JsonPropertyName(GoCardlessMembers.Error)] GoCardlessErrorBodyWire Error
 );

@@ -6,6 +6,6 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Payment defaults to null, so events whose links lack a payment still bind.
 /// </summary>
 internal sealed record GoCardlessEventLinksWire(
-    [property: JsonPropertyName("billing_request")] string BillingRequest,
-    [property: JsonPropertyName("payment")] string? Payment = null
+    [property: JsonPropertyName(GoCardlessMembers.BillingRequest)] string BillingRequest,
+    [property: JsonPropertyName(GoCardlessMembers.Payment)] string? Payment = null
 );

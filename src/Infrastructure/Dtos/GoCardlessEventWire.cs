@@ -8,9 +8,9 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Links is nullable; when it is absent, both ids in the domain event are null.
 /// </summary>
 internal sealed record GoCardlessEventWire(
-    [property: JsonPropertyName("resource_type")] string ResourceType,
-    [property: JsonPropertyName("action")] string Action,
-    [property: JsonPropertyName("links")] GoCardlessEventLinksWire? Links
+    [property: JsonPropertyName(GoCardlessMembers.ResourceType)] string ResourceType,
+    [property: JsonPropertyName(GoCardlessMembers.Action)] string Action,
+    [property: JsonPropertyName(GoCardlessMembers.Links)] GoCardlessEventLinksWire? Links
 )
 {
     /// <summary>

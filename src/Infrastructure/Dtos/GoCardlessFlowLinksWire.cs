@@ -6,5 +6,5 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Only the billing request id is read from a flow's links.
 /// </summary>
 internal sealed record GoCardlessFlowLinksWire(
-    [property: JsonPropertyName("billing_request")] string BillingRequest
+    [property: JsonPropertyName(GoCardlessMembers.BillingRequest)] string BillingRequest
 );

@@ -6,5 +6,5 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Only the authorisation URL is bound; System.Text.Json ignores other flow fields by default.
 /// </summary>
 internal sealed record GoCardlessFlowWire(
-    [property: JsonPropertyName("authorisation_url")] string AuthorisationUrl
+    [property: JsonPropertyName(GoCardlessMembers.AuthorisationUrl)] string AuthorisationUrl
 );

@@ -6,5 +6,5 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Cursors is nullable, so a list response with no cursors object still binds.
 /// </summary>
 internal sealed record GoCardlessListMetaWire(
-    [property: JsonPropertyName("cursors")] GoCardlessCursorsWire? Cursors
+    [property: JsonPropertyName(GoCardlessMembers.Cursors)] GoCardlessCursorsWire? Cursors
 );

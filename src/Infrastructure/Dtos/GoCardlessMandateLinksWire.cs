@@ -6,6 +6,6 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Both links are read as plain id strings, with no parsing or checks.
 /// </summary>
 internal sealed record GoCardlessMandateLinksWire(
-    [property: JsonPropertyName("customer")] string Customer,
-    [property: JsonPropertyName("customer_bank_account")] string CustomerBankAccount
+    [property: JsonPropertyName(GoCardlessMembers.Customer)] string Customer,
+    [property: JsonPropertyName(GoCardlessMembers.CustomerBankAccount)] string CustomerBankAccount
 );

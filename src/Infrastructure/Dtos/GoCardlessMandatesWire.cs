@@ -6,7 +6,7 @@ using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 
 internal sealed record GoCardlessMandateListWire(
-    [property: JsonPropertyName("mandates")]
+    [property: JsonPropertyName(GoCardlessMembers.Mandates)]
     List<GoCardlessMandateWire>? Mandates)
 {
     /// <summary>
@@ -18,12 +18,12 @@ internal sealed record GoCardlessMandateListWire(
 }
 
 internal sealed record GoCardlessMandateRequestWire(
-    [property: JsonPropertyName("currency")] string Currency);
+    [property: JsonPropertyName(GoCardlessMembers.Currency)] string Currency);
 
 internal sealed record GoCardlessMandateWire(
-    [property: JsonPropertyName("id")] string Id,
-    [property: JsonPropertyName("status")] string Status,
-    [property: JsonPropertyName("links")] GoCardlessMandateLinksWire? Links = null)
+    [property: JsonPropertyName(GoCardlessMembers.Id)] string Id,
+    [property: JsonPropertyName(GoCardlessMembers.Status)] string Status,
+    [property: JsonPropertyName(GoCardlessMembers.Links)] GoCardlessMandateLinksWire? Links = null)
 {
     /// <summary>
     /// With no links object, both the customer and bank-account ids come through as null.

@@ -7,13 +7,13 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// FallbackEnabled is nullable, so false is still written and only null omits it.
 /// </summary>
 internal sealed record GoCardlessNewBillingRequestWire(
-    [property: JsonPropertyName("payment_request")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    [property: JsonPropertyName(GoCardlessMembers.PaymentRequest)] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     GoCardlessPaymentRequestWire? PaymentRequest,
-    [property: JsonPropertyName("fallback_enabled")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    [property: JsonPropertyName(GoCardlessMembers.FallbackEnabled)] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     bool? FallbackEnabled,
-    [property: JsonPropertyName("metadata")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    [property: JsonPropertyName(GoCardlessMembers.Metadata)] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     GoCardlessOrderMetadataWire? Metadata,
-    [property: JsonPropertyName("mandate_request")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    [property: JsonPropertyName(GoCardlessMembers.MandateRequest)] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     GoCardlessMandateRequestWire? MandateRequest = null,
-    [property: JsonPropertyName("links")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    [property: JsonPropertyName(GoCardlessMembers.Links)] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     GoCardlessBillingRequestCustomerLinksWire? Links = null);

@@ -7,7 +7,7 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Email is dropped when null, but metadata is always written, even when empty.
 /// </summary>
 internal sealed record GoCardlessNewCustomerWire(
-    [property: JsonPropertyName("email")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    [property: JsonPropertyName(GoCardlessMembers.Email)] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     string? Email,
-    [property: JsonPropertyName("metadata")]
+    [property: JsonPropertyName(GoCardlessMembers.Metadata)]
     Dictionary<string, string> Metadata);

@@ -7,13 +7,13 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// null, so callers can skip either.
 /// </summary>
 internal sealed record GoCardlessNewFlowWire(
-    [property: JsonPropertyName("redirect_uri")]
+    [property: JsonPropertyName(GoCardlessMembers.RedirectUri)]
     string RedirectUri,
-    [property: JsonPropertyName("exit_uri")]
+    [property: JsonPropertyName(GoCardlessMembers.ExitUri)]
     string ExitUri,
-    [property: JsonPropertyName("links")]
+    [property: JsonPropertyName(GoCardlessMembers.Links)]
     GoCardlessFlowLinksWire Links,
-    [property: JsonPropertyName("language")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    [property: JsonPropertyName(GoCardlessMembers.Language)] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     string? Language = null,
-    [property: JsonPropertyName("prefilled_customer")] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    [property: JsonPropertyName(GoCardlessMembers.PrefilledCustomer)] [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     GoCardlessPrefilledCustomerWire? PrefilledCustomer = null);

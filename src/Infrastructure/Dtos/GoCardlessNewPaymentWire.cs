@@ -7,8 +7,8 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// leaves the wire shape unchanged.
 /// </summary>
 internal sealed record GoCardlessNewPaymentWire(
-    [property: JsonPropertyName("amount")] int Amount,
-    [property: JsonPropertyName("currency")] string Currency,
-    [property: JsonPropertyName("description")] string Description,
-    [property: JsonPropertyName("links")] GoCardlessPaymentLinksWire Links,
-    [property: JsonPropertyName("metadata")] GoCardlessChargeMetadataWire Metadata);
+    [property: JsonPropertyName(GoCardlessMembers.Amount)] int Amount,
+    [property: JsonPropertyName(GoCardlessMembers.Currency)] string Currency,
+    [property: JsonPropertyName(GoCardlessMembers.Description)] string Description,
+    [property: JsonPropertyName(GoCardlessMembers.Links)] GoCardlessPaymentLinksWire Links,
+    [property: JsonPropertyName(GoCardlessMembers.Metadata)] GoCardlessChargeMetadataWire Metadata);

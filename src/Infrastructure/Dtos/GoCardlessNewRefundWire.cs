@@ -7,8 +7,8 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// here.
 /// </summary>
 internal sealed record GoCardlessNewRefundWire(
-    [property: JsonPropertyName("amount")] int Amount,
-    [property: JsonPropertyName("total_amount_confirmation")]
+    [property: JsonPropertyName(GoCardlessMembers.Amount)] int Amount,
+    [property: JsonPropertyName(GoCardlessMembers.TotalAmountConfirmation)]
     int TotalAmountConfirmation,
-    [property: JsonPropertyName("links")] GoCardlessRefundLinksWire Links,
-    [property: JsonPropertyName("metadata")] GoCardlessRefundMetadataWire Metadata);
+    [property: JsonPropertyName(GoCardlessMembers.Links)] GoCardlessRefundLinksWire Links,
+    [property: JsonPropertyName(GoCardlessMembers.Metadata)] GoCardlessRefundMetadataWire Metadata);

@@ -6,4 +6,4 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// The key is camelCase "orderNumber", unlike the snake_case keys elsewhere.
 /// </summary>
 internal sealed record GoCardlessOrderMetadataWire(
-    [property: JsonPropertyName("orderNumber")] string OrderNumber);
+    [property: JsonPropertyName(GoCardlessMembers.OrderNumber)] string OrderNumber);

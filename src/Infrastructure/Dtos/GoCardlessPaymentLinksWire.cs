@@ -6,4 +6,4 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Links on the write side require a mandate, unlike the nullable read-side links record.
 /// </summary>
 internal sealed record GoCardlessPaymentLinksWire(
-    [property: JsonPropertyName("mandate")] string Mandate);
+    [property: JsonPropertyName(GoCardlessMembers.Mandate)] string Mandate);

@@ -6,8 +6,8 @@ using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 
 internal sealed record GoCardlessPaymentListWire(
-    [property: JsonPropertyName("payments")] List<GoCardlessPaymentWire> Payments,
-    [property: JsonPropertyName("meta")] GoCardlessListMetaWire? Meta = null)
+    [property: JsonPropertyName(GoCardlessMembers.Payments)] List<GoCardlessPaymentWire> Payments,
+    [property: JsonPropertyName(GoCardlessMembers.Meta)] GoCardlessListMetaWire? Meta = null)
 {
     public GoCardlessPaymentPage ToDomain()
     {

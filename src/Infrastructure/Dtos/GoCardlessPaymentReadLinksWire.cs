@@ -6,4 +6,4 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// On the read side, mandate may be missing or null in returned payments.
 /// </summary>
 internal sealed record GoCardlessPaymentReadLinksWire(
-    [property: JsonPropertyName("mandate")] string? Mandate);
+    [property: JsonPropertyName(GoCardlessMembers.Mandate)] string? Mandate);

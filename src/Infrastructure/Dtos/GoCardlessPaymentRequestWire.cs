@@ -6,6 +6,6 @@ namespace Renrelia.Hostpanel.Plugins.GoCardless.Infrastructure.Dtos;
 /// Unlike the new-payment body, this carries no links or metadata.
 /// </summary>
 internal sealed record GoCardlessPaymentRequestWire(
-    [property: JsonPropertyName("amount")] int Amount,
-    [property: JsonPropertyName("currency")] string Currency,
-    [property: JsonPropertyName("description")] string Description);
+    [property: JsonPropertyName(GoCardlessMembers.Amount)] int Amount,
+    [property: JsonPropertyName(GoCardlessMembers.Currency)] string Currency,
+    [property: JsonPropertyName(GoCardlessMembers.Description)] string Description);

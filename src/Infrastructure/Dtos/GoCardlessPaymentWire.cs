@@ -7,20 +7,20 @@ using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 /// Amount, refunded amount and currency may be absent from the payload and then stay null.
 /// </summary>
 internal sealed record GoCardlessPaymentWire(
-    [property: JsonPropertyName("id")] string Id,
-    [property: JsonPropertyName("status")] string Status,
-    [property: JsonPropertyName("amount")] long? Amount = null,
-    [property: JsonPropertyName("amount_refunded")] long? AmountRefunded = null,
-    [property: JsonPropertyName("currency")] string? Currency = null,
-    [property: JsonPropertyName("metadata")] Dictionary<string, string>? Metadata = null,
-    [property: JsonPropertyName("links")] GoCardlessPaymentReadLinksWire? Links = null)
+    [property: JsonPropertyName(GoCardlessMembers.Id)] string Id,
+    [property: JsonPropertyName(GoCardlessMembers.Status)] string Status,
+    [property: JsonPropertyName(GoCardlessMembers.Amount)] long? Amount = null,
+    [property: JsonPropertyName(GoCardlessMembers.AmountRefunded)] long? AmountRefunded = null,
+    [property: JsonPropertyName(GoCardlessMembers.Currency)] string? Currency = null,
+    [property: JsonPropertyName(GoCardlessMembers.Metadata)] Dictionary<string, string>? Metadata = null,
+    [property: JsonPropertyName(GoCardlessMembers.Links)] GoCardlessPaymentReadLinksWire? Links = null)
 {
     public GoCardlessPayment ToDomain()
     {
         string? chargeKey = null;
         // chargeKey stays null when metadata is missing or has no chargeKey entry, so the domain
         // payment must accept a null key.
-        this.Metadata?.TryGetValue("chargeKey", out chargeKey);
+        this.Metadata?.TryGetValue(GoCardlessMembers.ChargeKey, out chargeKey);
         return new GoCardlessPayment(
             this.Id,
             this.Status,

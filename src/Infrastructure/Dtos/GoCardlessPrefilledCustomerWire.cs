@@ -8,11 +8,11 @@ using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 /// string is still written.
 /// </summary>
 internal sealed record GoCardlessPrefilledCustomerWire(
-    [property: JsonPropertyName("email"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? Email,
-    [property: JsonPropertyName("given_name"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? GivenName,
-    [property: JsonPropertyName("family_name"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? FamilyName,
-    [property: JsonPropertyName("country_code"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? CountryCode,
-    [property: JsonPropertyName("phone_number"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? PhoneNumber)
+    [property: JsonPropertyName(GoCardlessMembers.Email), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? Email,
+    [property: JsonPropertyName(GoCardlessMembers.GivenName), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? GivenName,
+    [property: JsonPropertyName(GoCardlessMembers.FamilyName), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? FamilyName,
+    [property: JsonPropertyName(GoCardlessMembers.CountryCode), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? CountryCode,
+    [property: JsonPropertyName(GoCardlessMembers.PhoneNumber), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? PhoneNumber)
 {
     /// <summary>
     /// Copies field by field; the argument order must match the constructor parameters.

@@ -6,4 +6,4 @@ using System.Text.Json.Serialization;
 /// A missing payment link still deserializes, leaving Payment null.
 /// </summary>
 internal sealed record GoCardlessRefundLinksWire(
-    [property: JsonPropertyName("payment")] string Payment);
+    [property: JsonPropertyName(GoCardlessMembers.Payment)] string Payment);

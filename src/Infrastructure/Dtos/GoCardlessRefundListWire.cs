@@ -4,8 +4,8 @@ using System.Text.Json.Serialization;
 using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 
 internal sealed record GoCardlessRefundListWire(
-    [property: JsonPropertyName("refunds")] List<GoCardlessRefundWire> Refunds,
-    [property: JsonPropertyName("meta")] GoCardlessListMetaWire? Meta = null)
+    [property: JsonPropertyName(GoCardlessMembers.Refunds)] List<GoCardlessRefundWire> Refunds,
+    [property: JsonPropertyName(GoCardlessMembers.Meta)] GoCardlessListMetaWire? Meta = null)
 {
     public GoCardlessRefundPage ToDomain()
     {

@@ -6,4 +6,4 @@ using System.Text.Json.Serialization;
 /// This key is camelCase, unlike the snake_case names used elsewhere.
 /// </summary>
 internal sealed record GoCardlessRefundMetadataWire(
-    [property: JsonPropertyName("refundId")] string RefundId);
+    [property: JsonPropertyName(GoCardlessMembers.RefundId)] string RefundId);

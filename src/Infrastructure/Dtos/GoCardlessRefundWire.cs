@@ -4,16 +4,16 @@ using System.Text.Json.Serialization;
 using Renrelia.Hostpanel.Plugins.GoCardless.Domain;
 
 internal sealed record GoCardlessRefundWire(
-    [property: JsonPropertyName("id")] string Id,
-    [property: JsonPropertyName("status")] string Status,
-    [property: JsonPropertyName("metadata")] Dictionary<string, string>? Metadata = null)
+    [property: JsonPropertyName(GoCardlessMembers.Id)] string Id,
+    [property: JsonPropertyName(GoCardlessMembers.Status)] string Status,
+    [property: JsonPropertyName(GoCardlessMembers.Metadata)] Dictionary<string, string>? Metadata = null)
 {
     public GoCardlessRefund ToDomain()
     {
         string? refundId = null;
         // refundId stays null when metadata is absent or lacks a refundId entry, so the domain
         // refund must allow null.
-        this.Metadata?.TryGetValue("refundId", out refundId);
+        this.Metadata?.TryGetValue(GoCardlessMembers.RefundId, out refundId);
         return new GoCardlessRefund(this.Id, this.Status, refundId);
     }
 }

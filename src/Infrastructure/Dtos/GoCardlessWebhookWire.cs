@@ -6,4 +6,4 @@ using System.Text.Json.Serialization;
 /// A missing events array deserializes to null, not an empty list.
 /// </summary>
 internal sealed record GoCardlessWebhookWire(
-    [property: JsonPropertyName("events")] IReadOnlyList<GoCardlessEventWire> Events);
+    [property: JsonPropertyName(GoCardlessMembers.Events)] IReadOnlyList<GoCardlessEventWire> Events);
