@@ -151,7 +151,7 @@ internal sealed class GoCardlessWebhookEndpoint
     {
         // The header name is matched case-insensitively and only its first value is used. An
         // absent header gives null.
-        var header = call.Headers.FirstOrDefault(h => string.Equals(h.Key, "Webhook-Signature", StringComparison.OrdinalIgnoreCase));
+        var header = call.Headers.FirstOrDefault(h => string.Equals(h.Key, GoCardlessWebhookSignature.HeaderName, StringComparison.OrdinalIgnoreCase));
         return header.Value?.FirstOrDefault();
     }
 

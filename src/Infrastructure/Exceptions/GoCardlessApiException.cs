@@ -33,8 +33,8 @@ internal sealed class GoCardlessApiException : Exception
     /// <summary>GoCardless 404 carrying <c>resource_not_found</c>.</summary>
     public bool IsResourceNotFound
         => HttpStatus == HttpStatusCode.NotFound
-           && ErrorType == "invalid_api_usage"
-           && Reason == "resource_not_found";
+           && ErrorType == GoCardlessErrorCodes.InvalidApiUsage
+           && Reason == GoCardlessErrorCodes.ResourceNotFound;
 
     /// <summary>
     /// Any 422 counts, whatever the error code or reason.
